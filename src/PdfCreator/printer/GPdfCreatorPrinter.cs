@@ -1,0 +1,279 @@
+using Telvovio.DocConv.Common;
+using Telvovio.General;
+using Telvovio.ToPDF.Support;
+using Microsoft.Office.Interop.Word;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+namespace Telvovio.Support.PDFCreator
+{
+    public partial class GPdfCreatorPrinter : GConversionPlugin, IGExternalConverter
+    {
+        // =================================================================================================
+        // METHODS
+        public bool txt2pdf(string sourceFilename, ref string destFile, out string errorText)
+        {
+            m_oLog.WriteLn("--------------------------", LogSeverity.Debug);
+            m_oLog.WriteLn("GPdfCreatorPrinter.txt2pdf", LogSeverity.Debug);
+            string sValue = string.Empty;
+            errorText = string.Empty;
+            try
+            {
+                FileInfo oInputFile = new FileInfo(sourceFilename);
+                if (!NewPdfCreator)
+                {
+                    if (!RunAndSettingsPDFCreator(oInputFile, destFile, true, ref errorText))
+                    {
+                        m_oLog.WriteLn("Failed to set PDFCreator", true);
+                        return false;
+                    }
+                    m_oCreator.cDefaultPrinter = PDFCreatorPrinterName;
+                    m_oLog.WriteLn("PDFCreator active printer is: " + PDFCreatorPrinterName, LogSeverity.Debug);
+                    SendFileToPrinter(oInputFile.FullName);
+                    while (m_oCreator.cCountOfPrintjobs != 1)
+                    {
+                    }
+                    m_oLog.WriteLn("PdfCreator: documents are in queue.", LogSeverity.Debug);
+                    m_oCreator.cPrinterStop = false;
+                    m_oLog.WriteLn("PDFCreator printer was started.", LogSeverity.Debug);
+                    while (m_oCreator.cCountOfPrintjobs != 0)
+                    {
+                    }
+                    m_oLog.WriteLn("PdfCreator: all files were converted.", LogSeverity.Debug);
+                    destFile = Path.GetDirectoryName(sourceFilename) + "\\" + Path.GetFileNameWithoutExtension(destFile) + ".pdf";
+
+                    m_oTimerError.Stop();
+                    errorText = m_sError;
+                }
+                else
+                {
+                    using (var creator = new PdfCreator3(m_oLog))
+                    {
+                        PrintViaPdfCreator2(creator, oInputFile, sourceFilename, ref destFile, out errorText);
+                    }
+                }
+                return string.IsNullOrEmpty(errorText);
+            }
+            catch (Exception exception)
+            {
+                m_oLog.WriteLn(exception.Message, true);
+                errorText = exception.Message;
+                return false;
+            }
+            finally
+            {
+                Done(true);
+            }
+        }
+        private void CheckOperationStartTime()
+        {
+            if (m_OperationStartTime == null)
+                m_OperationStartTime = DateTime.Now;
+        }
+        private bool PrintViaPdfCreator2(PdfCreator3 pdfCreator, FileInfo inputFile, string sourceFileName, ref string destFile, out string errorText)
+        {
+            try
+            {
+                CheckOperationStartTime();
+                destFile = Path.GetDirectoryName(sourceFileName) + "\\" + Path.GetFileNameWithoutExtension(destFile) + ".pdf";
+                pdfCreator.ImpersonatePrinting = true;
+                return pdfCreator.PrintToPdf(inputFile, ref destFile, RemainingTimeout, out errorText);
+            }
+            catch (Exception ex)
+            {
+                errorText = ex.Message;
+            }
+
+            return string.IsNullOrEmpty(errorText);
+        }
+
+        public bool doc2pdf(string sourceFilename, ref string destFile, out string errorText)
+        {
+            m_oLog.WriteLn("--------------------------", LogSeverity.Debug);
+            m_oLog.WriteLn("GPdfCreatorPrinter.doc2pdf", LogSeverity.Debug);
+            string sVersion = "";
+            GSystemInformation sysInfo = new GSystemInformation(m_oLog);
+            if (sysInfo.IsOfficeProductInstalled(OfficeProduct.MSWord, out sVersion))
+                m_oLog.WriteLn("Word version: " + sVersion, LogSeverity.Debug);
+            else
+            {
+                m_oLog.WriteLn("Word is not installed", true);
+                errorText = GResources.GetResourceText(29550005);
+                return false;
+            }
+
+            ApplicationClass oWordApp = null;
+            string sValue = string.Empty;
+            object missing = false;
+            object rTrue = false;
+            object rFalse = false;
+            object missing2 = Type.Missing;
+            errorText = string.Empty;
+            try
+            {
+                FileInfo oInputFile;
+                oInputFile = new FileInfo(sourceFilename);
+                if (!NewPdfCreator)
+                {
+                    if (!RunAndSettingsPDFCreator(oInputFile, destFile, true, ref errorText))
+                    {
+                        m_oLog.WriteLn("Failed to set PDFCreator", true);
+                        return false;
+                    }
+                }
+                else
+                {
+                    using (var creator = new PdfCreator3(m_oLog))
+                    {
+                        return PrintViaPdfCreator2(creator, oInputFile, sourceFilename, ref destFile, out errorText);
+                    }
+                }
+
+                oWordApp = new ApplicationClass();
+                m_oLog.WriteLn("Word object was created.", LogSeverity.Debug);
+
+                m_oLog.WriteLn("Word set print all document.", LogSeverity.Debug);
+
+                oWordApp.ActivePrinter = PDFCreatorPrinterName;
+                m_oLog.WriteLn("Word: activate printer is " + oWordApp.ActivePrinter, LogSeverity.Debug);
+                object fileName = oInputFile.FullName;
+                #region Open
+
+                Document doc = oWordApp.Documents.Open(ref fileName, ref missing, ref rTrue, ref missing2, ref missing2, ref missing2,
+                    ref missing2, ref missing2, ref missing2, ref missing2, ref missing2, ref missing2);
+
+                #endregion
+                if (doc == null)
+                {
+                    errorText = GResources.GetResourceText(29550008);
+                    m_oLog.WriteLn(errorText, true);
+                    return false;
+                }
+
+                m_oLog.WriteLn($"Word document was opened. Intput file name: {fileName}", LogSeverity.Debug);
+                m_oLog.WriteLn("Word: Caption active window: " + oWordApp.ActiveWindow.Caption.ToString(), LogSeverity.Debug);
+
+                #region PRINT
+                object rTrue2 = true;
+                object background = true;
+
+
+                object rangeVal = WdPrintOutRange.wdPrintAllDocument;             //print all document
+                object finalMissing = Type.Missing;
+                object finalMissing2 = Type.Missing;
+                object finalMissing3 = Type.Missing;
+
+                object item = WdPrintOutItem.wdPrintDocumentContent;             //print document content
+                object flg1 = 1;
+                object finalMissing6 = Type.Missing;
+                object pages = WdPrintOutPages.wdPrintAllPages;                //print all pages
+                object flg0 = false;
+                object finalMissing7 = Type.Missing;
+                object finalMissing8 = Type.Missing;
+                object finalMissing9 = Type.Missing;
+                object finalMissing10 = Type.Missing;
+                object finalMissing11 = Type.Missing;
+                object finalMissing12 = Type.Missing;
+                object finalMissing13 = Type.Missing;
+                object finalMissing14 = Type.Missing;
+
+                oWordApp.PrintOut(ref rTrue2, ref background, ref rangeVal, ref finalMissing, ref finalMissing2, ref finalMissing3, ref item,
+                    ref flg1, ref finalMissing6, ref pages, ref flg0,
+                    ref finalMissing7, ref finalMissing8, ref finalMissing9, ref finalMissing10, ref finalMissing11,
+                    ref finalMissing12, ref finalMissing13, ref finalMissing14);
+
+                m_oLog.WriteLn("Word: document was sent printOut.", LogSeverity.Debug);
+
+
+                if (NewPdfCreator)
+                {
+                    destFile = Path.GetDirectoryName(sourceFilename) + "\\" + Path.GetFileNameWithoutExtension(destFile) + ".pdf";
+                    using (var creator = new PdfCreator3(m_oLog))
+                    {
+                        if (creator.PrintToPdf(oInputFile, ref destFile, RemainingTimeout, out errorText))
+                            m_oLog.WriteLn("PDF printed.", LogSeverity.Debug);
+                        else
+                            m_oLog.WriteLn("PDF NOT printed. Error: " + errorText, LogSeverity.Debug);
+                    }
+                }
+                else
+                {
+                    while (m_oCreator.cCountOfPrintjobs != 1)
+                    {
+                    }
+                    m_oLog.WriteLn("PdfCreator: documents are in queue.", LogSeverity.Debug);
+                    m_oCreator.cPrinterStop = false;
+                    m_oLog.WriteLn("PDFCreator printer was started.", LogSeverity.Debug);
+                    while (m_oCreator.cCountOfPrintjobs != 0)
+                    {
+                    }
+                    m_oLog.WriteLn("PdfCreator: all files were converted. ", LogSeverity.Debug);
+                }
+                #endregion
+
+                destFile = Path.GetDirectoryName(sourceFilename) + "\\" + Path.GetFileNameWithoutExtension(destFile) + ".pdf";
+                return string.IsNullOrEmpty(errorText);
+            }
+            catch (Exception exception)
+            {
+                m_oLog.WriteLn(exception.Message, true);
+                errorText = exception.Message;
+                return false;
+            }
+            finally
+            {
+                try
+                {
+                    Done(true);
+                    m_oLog.WriteLn("--------------", LogSeverity.Debug);
+                    m_oLog.WriteLn("finally block:", LogSeverity.Debug);
+                    ClearWordObjects(oWordApp);
+                }
+                catch (Exception e)
+                {
+                    m_oLog.WriteLn("finally block failed: " + e.Message, LogSeverity.Debug);
+                }
+            }
+        }
+        private void ClearWordObjects(ApplicationClass wordApp)
+        {
+            if (wordApp != null && wordApp.Documents != null)
+            {
+                foreach (Document document in wordApp.Documents)
+                {
+                    ((_Document)document).Close(ref FALSE, ref l_oUnknown, ref l_oUnknown);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject((object)document);
+                    m_oLog.WriteLn("word document object clear", LogSeverity.Debug);
+                }
+            }
+            if (wordApp != null)
+            {
+                try
+                {
+                    if (!string.IsNullOrEmpty(DefaultPrinterName) && !string.IsNullOrEmpty(wordApp.ActivePrinter))
+                    {
+                        wordApp.ActivePrinter = DefaultPrinterName;
+                        m_oLog.WriteLn("Default printer was set back.", LogSeverity.Debug);
+                    }
+                }
+                catch (Exception e)
+                {
+                    m_oLog.WriteLn("Setting back the default printer failed. Description: " + e.Message, true);
+                }
+
+                try
+                {
+                    wordApp.Quit(ref FALSE, ref l_oUnknown, ref l_oUnknown);
+                    m_oLog.WriteLn("Word application exited.", LogSeverity.Debug);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject((object)wordApp);
+                    wordApp = null;
+                }
+                catch (Exception e)
+                {
+                    m_oLog.WriteLn("Word application exit failed. Description: " + e.Message, true);
+                }
+            }
+        }
+    }
+}
