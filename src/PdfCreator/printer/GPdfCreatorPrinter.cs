@@ -66,6 +66,15 @@ namespace Telvovio.Support.PDFCreator
                 Done(true);
             }
         }
+        /// <summary>
+        /// an Excel workbook goes the way of .ods spreadsheets: PDFCreator prints it through the application registered for it
+        /// </summary>
+        public bool xls2pdf(string sourceFilename, ref string destFile, out string errorText)
+        {
+            m_oLog.WriteLn("--------------------------", LogSeverity.Debug);
+            m_oLog.WriteLn("GPdfCreatorPrinter.xls2pdf", LogSeverity.Debug);
+            return txt2pdf(sourceFilename, ref destFile, out errorText);
+        }
         private void CheckOperationStartTime()
         {
             if (m_OperationStartTime == null)

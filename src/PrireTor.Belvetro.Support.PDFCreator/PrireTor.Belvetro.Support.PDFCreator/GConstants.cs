@@ -43,4 +43,9 @@ namespace Telvovio.Support.PDFCreator
         public const string PPTX = ".pptx";
         public const string MSG = ".msg";
     }
+
+    internal struct PDFCreatorConstant
+    {
+        public const int WM_CLOSE = 0x0010;
+    }
 }

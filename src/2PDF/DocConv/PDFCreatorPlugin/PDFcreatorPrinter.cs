@@ -28,7 +28,7 @@ namespace Telvovio.Support.PDFCreator
 
         #region variables
 
-        object m_pErr;
+        dynamic m_pErr;
 
         /// <summary>
         /// object of PDFCreator object
@@ -486,7 +486,7 @@ namespace Telvovio.Support.PDFCreator
             m_oLog.WriteLn("GPdfCreatorPrinter.Image2pdf", LogSeverity.Info);
 
             // Is MS Word installed ?
-            if (new GSystemInformation(m_oLog).IsOfficeProductInstalled(OfficeProduct.MsWord, out string wordVersion))
+            if (new GSystemInformation(m_oLog).IsOfficeProductInstalled(OfficeProduct.MSWord, out string wordVersion))
             {
                 m_oLog.WriteLn("Word version: " + wordVersion, LogSeverity.Info);
             }

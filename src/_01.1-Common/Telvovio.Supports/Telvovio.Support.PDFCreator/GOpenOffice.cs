@@ -328,7 +328,7 @@ namespace Telvovio.Support.PDFCreator
                 {
                     m_oLog.WriteLn("xUrlResolver.resolve");
                     ctx = (XComponentContext)urlResolver.resolve(
-                        "uno:pipe,name=officepipe1;urp;StarOffice.ComponentContext");
+                        "uno:pipe,name=mojepipe;urp;StarOffice.ComponentContext");
                     if (ctx != null)
                         break;
                 }
