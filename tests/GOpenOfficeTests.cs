@@ -7,19 +7,10 @@ namespace Telvovio.Support.PDFCreator.Tests
 {
     public class GOpenOfficeTests
     {
-        /// <summary>
-        /// a converter initialised as the host does, with LibreOffice of that version registered (none for null)
-        /// </summary>
         private static IGExternalConverter Initialised(string libreOfficeVersion, out bool initialised, out string errorText)
         {
-            GTestEnvironment.ResetRegistry();
-            if (libreOfficeVersion != null)
-            {
-                GTestEnvironment.SetValue(@"SOFTWARE\LibreOffice\LibreOffice\" + libreOfficeVersion, "Path", "/usr/lib/libreoffice/program/soffice");
-            }
-            IGExternalConverter converter = new GOpenOffice();
-            initialised = converter.Initialise(out errorText, new GDocConvLog());
-            return converter;
+            return GTestEnvironment.Initialised(new GOpenOffice(), libreOfficeVersion == null ? null : @"SOFTWARE\LibreOffice\LibreOffice\" + libreOfficeVersion,
+                "Path", "/usr/lib/libreoffice/program/soffice", out initialised, out errorText);
         }
 
         [Fact]

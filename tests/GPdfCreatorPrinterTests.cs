@@ -6,19 +6,10 @@ namespace Telvovio.Support.PDFCreator.Tests
 {
     public class GPdfCreatorPrinterTests
     {
-        /// <summary>
-        /// a converter initialised as the host does, with PDFCreator of that version registered (none for null)
-        /// </summary>
         private static IGExternalConverter Initialised(string pdfCreatorVersion, out bool initialised, out string errorText)
         {
-            GTestEnvironment.ResetRegistry();
-            if (pdfCreatorVersion != null)
-            {
-                GTestEnvironment.SetValue(@"SOFTWARE\pdfforge\PDFCreator\Program", "ApplicationVersion", pdfCreatorVersion);
-            }
-            IGExternalConverter converter = new GPdfCreatorPrinter();
-            initialised = converter.Initialise(out errorText, new GDocConvLog());
-            return converter;
+            return GTestEnvironment.Initialised(new GPdfCreatorPrinter(), pdfCreatorVersion == null ? null : @"SOFTWARE\pdfforge\PDFCreator\Program",
+                "ApplicationVersion", pdfCreatorVersion, out initialised, out errorText);
         }
 
         private static string ToPdf(IGExternalConverter converter, string file)

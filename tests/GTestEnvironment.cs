@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Win32;
+using Telvovio.DocConv.Common;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -19,7 +20,7 @@ namespace Telvovio.Support.PDFCreator.Tests
         /// <summary>
         /// empties the tests' registry and forgets GPdfCreatorPrinter's cached install check
         /// </summary>
-        internal static void ResetRegistry()
+        private static void ResetRegistry()
         {
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH")))
             {
@@ -40,12 +41,21 @@ namespace Telvovio.Support.PDFCreator.Tests
             typeof(GPdfCreatorPrinter).GetField("m_IsInstalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 
-        internal static void SetValue(string key, string name, string value)
+        /// <summary>
+        /// the converter initialised as the host does, on an emptied registry that holds only the value given (nothing for a null key)
+        /// </summary>
+        internal static IGExternalConverter Initialised(IGExternalConverter converter, string key, string name, string value, out bool initialised, out string errorText)
         {
-            using (RegistryKey created = Registry.LocalMachine.CreateSubKey(key))
+            ResetRegistry();
+            if (key != null)
             {
-                created.SetValue(name, value);
+                using (RegistryKey created = Registry.LocalMachine.CreateSubKey(key))
+                {
+                    created.SetValue(name, value);
+                }
             }
+            initialised = converter.Initialise(out errorText, new GDocConvLog());
+            return converter;
         }
 
         internal static string NewFile(string extension)
