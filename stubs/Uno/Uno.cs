@@ -47,7 +47,7 @@ namespace uno.util
         /// </summary>
         public static XComponentContext bootstrap()
         {
-            return new GUnoOffice("soffice");
+            return new GUnoOffice();
         }
 
         public static XComponentContext defaultBootstrap_InitialComponentContext()
@@ -58,13 +58,6 @@ namespace uno.util
 
     internal class GUnoOffice : XComponentContext, XMultiComponentFactory, XMultiServiceFactory, XUnoUrlResolver, XComponentLoader
     {
-        private readonly string m_sOffice;
-
-        internal GUnoOffice(string office)
-        {
-            m_sOffice = office;
-        }
-
         public XMultiComponentFactory getServiceManager()
         {
             return this;
@@ -96,18 +89,17 @@ namespace uno.util
             {
                 throw new unoidl.com.sun.star.uno.Exception("Unsupported URL <" + url + ">: the file does not exist");
             }
-            return new GUnoDocument(m_sOffice, Path.GetFullPath(path));
+            return new GUnoDocument(Path.GetFullPath(path));
         }
     }
 
     internal class GUnoDocument : XComponent, XStorable
     {
-        private readonly string m_sOffice;
+        private const string m_csOffice = "soffice";
         private readonly string m_sPath;
 
-        internal GUnoDocument(string office, string path)
+        internal GUnoDocument(string path)
         {
-            m_sOffice = office;
             m_sPath = path;
         }
 
@@ -131,7 +123,7 @@ namespace uno.util
             string output = Path.Combine(work, Path.GetFileNameWithoutExtension(m_sPath) + ".pdf");
             try
             {
-                var info = new ProcessStartInfo(m_sOffice, string.Format("--headless --norestore \"-env:UserInstallation={0}\" {1}--convert-to \"{2}:{3}:{{{4}}}\" --outdir \"{5}\" \"{6}\"",
+                var info = new ProcessStartInfo(m_csOffice, string.Format("--headless --norestore \"-env:UserInstallation={0}\" {1}--convert-to \"{2}:{3}:{{{4}}}\" --outdir \"{5}\" \"{6}\"",
                     new Uri(Path.Combine(work, "profile")).AbsoluteUri, importFilter, Path.GetExtension(target).TrimStart('.'), filter, options, work, m_sPath));
                 info.UseShellExecute = false;
                 info.RedirectStandardOutput = true;
