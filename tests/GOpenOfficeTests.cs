@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using Telvovio.DocConv.Common;
+using Telvovio.ToPDF.Support;
 using Xunit;
 
 namespace Telvovio.Support.PDFCreator.Tests
@@ -32,7 +33,7 @@ namespace Telvovio.Support.PDFCreator.Tests
         public void ToPdf_ConvertsSupportedDocumentsToPdfA1()
         {
             IGExternalConverter converter = Initialised("7.4", out _, out _);
-            string html = GTestEnvironment.NewFile(".html");
+            string html = GSupportCommon.CreateTempFilePath(".html", null);
             File.WriteAllText(html, "<html><body><p>Hello from Telvovio</p></body></html>");
             string pdf = html;
             Assert.True(converter.ToPdf(html, ref pdf, out string errorText), errorText);
@@ -52,7 +53,7 @@ namespace Telvovio.Support.PDFCreator.Tests
         public void ToPdf_ConvertsEachTifPageToAPdfPage()
         {
             IGExternalConverter converter = Initialised("7.4", out _, out _);
-            string tif = GTestEnvironment.NewFile(".tif");
+            string tif = GSupportCommon.CreateTempFilePath(".tif", null);
             using (var writer = new BinaryWriter(File.Create(tif)))
             {
                 // two uncompressed 8x8 RGB pages: a header, then each page's directory of 9 entries and its 192 bytes of pixels

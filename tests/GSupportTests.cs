@@ -42,7 +42,7 @@ namespace Telvovio.Support.PDFCreator.Tests
         [Fact]
         public void CheckPdfCreated_WaitsForTheFileUntilItsTimeIsUp()
         {
-            string pdf = GTestEnvironment.NewFile(".pdf");
+            string pdf = GSupportCommon.CreateTempFilePath(".pdf", null);
             Task.Run(() =>
             {
                 Thread.Sleep(300);

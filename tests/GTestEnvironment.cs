@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading;
 using Microsoft.Win32;
 using Telvovio.DocConv.Common;
+using Telvovio.ToPDF.Support;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -58,11 +59,6 @@ namespace Telvovio.Support.PDFCreator.Tests
             return converter;
         }
 
-        internal static string NewFile(string extension)
-        {
-            return Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + extension);
-        }
-
         internal static string PdfToText(string pdf)
         {
             var info = new ProcessStartInfo("pdftotext", "\"" + pdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true };
@@ -77,7 +73,7 @@ namespace Telvovio.Support.PDFCreator.Tests
         /// </summary>
         internal static Process StartFakeProcess(string name)
         {
-            string program = Path.Combine(Directory.CreateDirectory(NewFile("")).FullName, name);
+            string program = Path.Combine(GTempFiles.CreateTempDirectory(), name);
             File.Copy("/bin/sleep", program);
             Process process = Process.Start(program, "30");
             Thread.Sleep(200);
