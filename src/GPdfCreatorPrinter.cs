@@ -294,6 +294,7 @@ namespace Telvovio.Support.PDFCreator
                     m_oLog.WriteLn("Waiting for print job");
                     while (((dynamic)m_oCreator).cCountOfPrintjobs != 1)
                     {
+                        WaitForPrinting("PDFCreator: the document did not come to the queue.");
                     }
 
                     m_oLog.WriteLn("PdfCreator: documents are in queue.");
@@ -305,6 +306,7 @@ namespace Telvovio.Support.PDFCreator
                     // check queue of documents to convert
                     while (((dynamic)m_oCreator).cCountOfPrintjobs != 0)
                     {
+                        WaitForPrinting("PDFCreator: the documents in the queue were not converted.");
                     }
                     m_oLog.WriteLn("PdfCreator: all files were converted.");
                     // export to pdf file is done, now rename to standard output file
@@ -358,6 +360,8 @@ namespace Telvovio.Support.PDFCreator
             {
               m_oLog.WriteLn(e.Message, true);
               errorText = e.Message;
+              if (!string.IsNullOrEmpty(defaultPrinter))
+                  GPrintCommon.TrySetDefaultPrinter(defaultPrinter);
               return false;
             }
             finally

@@ -161,7 +161,7 @@ namespace Telvovio.Support.PDFCreator
                                 m_oLog.WriteLn("Process was KILLED");
                             }
                         }
-                        catch { }
+                        catch { break; }
                     }
                     m_oLog.WriteLn("Exit code: " + prProcess.ExitCode);
                     exitCode = prProcess.ExitCode;

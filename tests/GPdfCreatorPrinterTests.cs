@@ -1,3 +1,5 @@
+using System.Threading.Tasks;
+using Microsoft.Win32;
 using Telvovio.DocConv.Common;
 using Telvovio.ToPDF.Support.Schedule;
 using Xunit;
@@ -49,10 +51,15 @@ namespace Telvovio.Support.PDFCreator.Tests
         {
             // PdfCreator3 creates PDFCreator.JobQueue through COM, which Mono does not activate
             Assert.Equal("Unmanaged activation is not supported", ToPdf(Initialised("3.5.1", out _, out _), "/tmp/a.docx"));
+
+            // a second converter goes by the version that the first one's install check found
+            IGExternalConverter second = new GPdfCreatorPrinter();
+            Assert.True(second.Initialise(out _, new GDocConvLog()));
+            Assert.Equal("Unmanaged activation is not supported", ToPdf(second, "/tmp/a.docx"));
         }
 
         [Fact]
-        public void ToPdf_WithPdfCreator1_ChecksEachBranchsProgram()
+        public async Task ToPdf_WithPdfCreator1_ChecksEachBranchsProgram()
         {
             IGExternalConverter converter = Initialised("1.7.3", out _, out _);
             Assert.Equal("Microsoft Word is not installed.", ToPdf(converter, "/tmp/a.docx"));
@@ -63,6 +70,17 @@ namespace Telvovio.Support.PDFCreator.Tests
             Assert.Equal("Adobe Reader is not installed.", ToPdf(converter, "/tmp/a.pdf"));
 
             Assert.Equal("The file type .xyz is not supported.", ToPdf(converter, "/tmp/a.xyz"));
+
+            // Form Filler's printing through the registered printto program gives up when Filler602 does not start
+            using (RegistryKey type = Registry.ClassesRoot.CreateSubKey(".zfo"))
+            using (RegistryKey command = Registry.ClassesRoot.CreateSubKey(@"Zfo\shell\printto\command"))
+            {
+                type.SetValue("", "Zfo");
+                command.SetValue("", "/bin/true %1 %2");
+            }
+            Task<string> zfo = Task.Run(() => ToPdf(converter, "/tmp/a.zfo"));
+            Assert.Same(zfo, await Task.WhenAny(zfo, Task.Delay(60000)));
+            Assert.Equal("The input file a.zfo does not exist.", await zfo);
         }
 
         [Fact]

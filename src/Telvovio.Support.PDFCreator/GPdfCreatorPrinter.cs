@@ -154,6 +154,7 @@ namespace Telvovio.Support.PDFCreator
                         while (m_oCreator.cCountOfPrintjobs != 0)
                         {
                             PushZfoButton(null);
+                            WaitForPrinting("PDFCreator: the previous documents in the queue were not converted.");
                         }
 
                         m_oLog.WriteLn("PdfCreator: all previous files were converted.");

@@ -271,7 +271,7 @@ namespace Telvovio.Support.PDFCreator
                         m_oLog.WriteLn("PDFCreator printer was started.");
                         do
                         {
-                            //do nothing
+                            WaitForPrinting("PDFCreator: the documents in the queue were not converted.");
                         }
                         while (((dynamic)m_oCreator).cCountOfPrintjobs != 0);
                         m_oLog.WriteLn("PdfCreator: all files were converted.");

@@ -33,12 +33,14 @@ namespace Telvovio.Support.PDFCreator
                     SendFileToPrinter(oInputFile.FullName);
                     while (m_oCreator.cCountOfPrintjobs != 1)
                     {
+                        WaitForPrinting("PDFCreator: the document did not come to the queue.");
                     }
                     m_oLog.WriteLn("PdfCreator: documents are in queue.", LogSeverity.Debug);
                     m_oCreator.cPrinterStop = false;
                     m_oLog.WriteLn("PDFCreator printer was started.", LogSeverity.Debug);
                     while (m_oCreator.cCountOfPrintjobs != 0)
                     {
+                        WaitForPrinting("PDFCreator: the documents in the queue were not converted.");
                     }
                     m_oLog.WriteLn("PdfCreator: all files were converted.", LogSeverity.Debug);
                     destFile = Path.GetDirectoryName(sourceFilename) + "\\" + Path.GetFileNameWithoutExtension(destFile) + ".pdf";
@@ -79,6 +81,19 @@ namespace Telvovio.Support.PDFCreator
         {
             if (m_OperationStartTime == null)
                 m_OperationStartTime = DateTime.Now;
+        }
+        /// <summary>
+        /// a step of a wait on the printing: 100 ms, then errorText thrown once the conversion's Timeout, and at least 20 s,
+        /// have passed since the wait's start (the operation's start if none is given)
+        /// </summary>
+        private void WaitForPrinting(string errorText, DateTime? since = null)
+        {
+            CheckOperationStartTime();
+            if (DateTime.Now.Subtract(since ?? m_OperationStartTime.Value).TotalSeconds > Math.Max(Timeout, 20))
+            {
+                throw new Exception(errorText);
+            }
+            System.Threading.Thread.Sleep(100);
         }
         private bool PrintViaPdfCreator2(PdfCreator3 pdfCreator, FileInfo inputFile, string sourceFileName, ref string destFile, out string errorText)
         {
@@ -210,12 +225,14 @@ namespace Telvovio.Support.PDFCreator
                 {
                     while (m_oCreator.cCountOfPrintjobs != 1)
                     {
+                        WaitForPrinting("PDFCreator: the document did not come to the queue.");
                     }
                     m_oLog.WriteLn("PdfCreator: documents are in queue.", LogSeverity.Debug);
                     m_oCreator.cPrinterStop = false;
                     m_oLog.WriteLn("PDFCreator printer was started.", LogSeverity.Debug);
                     while (m_oCreator.cCountOfPrintjobs != 0)
                     {
+                        WaitForPrinting("PDFCreator: the documents in the queue were not converted.");
                     }
                     m_oLog.WriteLn("PdfCreator: all files were converted. ", LogSeverity.Debug);
                 }

@@ -104,6 +104,7 @@ namespace Telvovio.Support.PDFCreator
 
                             while (m_oCreator.cCountOfPrintjobs != 0)
                             {
+                                WaitForPrinting("PDFCreator: the documents in the queue were not converted.", oStartTime);
                             }
 
                             m_oLog.WriteLn("PdfCreator: all files were converted.");
@@ -132,6 +133,7 @@ namespace Telvovio.Support.PDFCreator
                 // Fallback to Form filler
                 if (!converted)
                 {
+                    errorText = string.Empty;
                     GZfoToPdfConverter zfoConv = new GZfoToPdfConverter(null);
                     string parameters  = string.Format(" -pt  \"{0}\"", oSrcFileInfo.FullName);
                     string ffLauncher = Path.Combine(zfoConv.GetFormFillerInstallDir(ref errorText) + "Filler", "Filler602.exe");
@@ -208,6 +210,7 @@ namespace Telvovio.Support.PDFCreator
 
                                 while (m_oCreator.cCountOfPrintjobs != 0)
                                 {
+                                    WaitForPrinting("PDFCreator: the documents in the queue were not converted.", oStart);
                                 }
                                 m_oLog.WriteLn("PdfCreator: all files were converted.");
 

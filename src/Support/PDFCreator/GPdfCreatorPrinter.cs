@@ -29,8 +29,14 @@ namespace Telvovio.Support.PDFCreator
                 m_oTimerZfoClick.Change(500, 50);
             }                       
 
-            ((dynamic)m_oCreator).cPrintFile(m_sInputFile);
-            m_oTimerZfoClick.Change(-1, -1);
+            try
+            {
+                ((dynamic)m_oCreator).cPrintFile(m_sInputFile);
+            }
+            finally
+            {
+                m_oTimerZfoClick.Change(-1, -1);
+            }
         }
     
         private void SendFileToPrinter(string file, PdfCreator3 pdfCreator2 = null)
@@ -364,6 +370,8 @@ namespace Telvovio.Support.PDFCreator
                 do
                 {
                     HasFormFiller = Process.GetProcessesByName("Filler602").Length != 0;
+                    if (!HasFormFiller)
+                        WaitForPrinting("Form Filler did not start.");
                 } while (!HasFormFiller);  
                 Thread.Sleep(1000);
                 m_oTimerZfoClick.Change(-1, -1);
@@ -389,6 +397,7 @@ namespace Telvovio.Support.PDFCreator
             {
                 m_oLog.WriteLn("Failed to convert with XPS Document Writer and Ghostcript", new object[] { true });
                 m_oLog.WriteLn(ex);
+                m_oTimerZfoClick.Change(-1, -1);
                 return false;
             }
         }
@@ -415,6 +424,7 @@ namespace Telvovio.Support.PDFCreator
                 bool autoSaveEnabled, fromLocalMachine;
                 string saveFilename, autoSaveErrorText;
                 string path = GetAutosaveDirectory(out autoSaveErrorText, out autoSaveEnabled, out saveFilename, out fromLocalMachine);
+                string previousPath = path;
 
                 try
                 {
@@ -423,12 +433,16 @@ namespace Telvovio.Support.PDFCreator
                         m_oLog.WriteLn("Autosave directory not defined", LogSeverity.Info);
                         var tempDir = GTempFiles.CreateTempDirectory();
                         path = SetAutosaveDirectory(tempDir, fromLocalMachine, true, "<Title>", out autoSaveErrorText);
+                        if (!string.IsNullOrEmpty(autoSaveErrorText))
+                            throw new Exception(autoSaveErrorText);
                         m_oLog.WriteLn("Autosave directory created at: {0}", path);
                     }
                     else
                     {
                         m_oLog.WriteLn("Autosave directory defined at {0}", path);
                         path = SetAutosaveDirectory(path, fromLocalMachine, true, "<Title>", out autoSaveErrorText);
+                        if (!string.IsNullOrEmpty(autoSaveErrorText))
+                            throw new Exception(autoSaveErrorText);
                     }
 
                     GZfoToPdfConverter converter = new GZfoToPdfConverter(null);
@@ -461,7 +475,7 @@ namespace Telvovio.Support.PDFCreator
                     string pdfCreatorPdfFilename = Path.Combine(path, Path.GetFileNameWithoutExtension(sourceFilename) + ".pdf");
                     int timeoutSec = Timeout;
                     int remainingSeconds = timeoutSec - (int)(DateTime.Now.Subtract(dtStart)).TotalSeconds;
-                    if (!GSupportCommon.CheckPdfCreated(pdfCreatorPdfFilename, Math.Abs(remainingSeconds > 8 ? 8 : remainingSeconds), DateTime.Now, m_oLog))
+                    if (!GSupportCommon.CheckPdfCreated(pdfCreatorPdfFilename, Math.Max(remainingSeconds > 8 ? 8 : remainingSeconds, 0), DateTime.Now, m_oLog))
                     {
                         errorText = "PDF not created";
                         m_oLog.WriteLn("PDF not created at path {0} ", pdfCreatorPdfFilename);
@@ -477,7 +491,8 @@ namespace Telvovio.Support.PDFCreator
                 finally
                 {
                     m_oLog.WriteLn("Restoring previous PDFCreator settings", LogSeverity.Info);
-                    path = SetAutosaveDirectory(path, fromLocalMachine, autoSaveEnabled, saveFilename, out autoSaveErrorText);
+                    m_oTimerZfoClick?.Change(-1, -1);
+                    path = SetAutosaveDirectory(previousPath, fromLocalMachine, autoSaveEnabled, saveFilename, out autoSaveErrorText);
                 }
             }
             catch (Exception ex)
@@ -512,6 +527,7 @@ namespace Telvovio.Support.PDFCreator
                     foo.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                     foo.StartInfo.CreateNoWindow = true;
                     foo.Start();
+                    var standardOutput = foo.StandardOutput.ReadToEndAsync();
 
                     foo.EnableRaisingEvents = true;
                     foo.ErrorDataReceived += process_ErrorDataReceived;
@@ -523,14 +539,15 @@ namespace Telvovio.Support.PDFCreator
                         {
                             m_oLog.WriteLn("process.Kill:", LogSeverity.Info);
                             foo.Kill();
+                            foo.WaitForExit(1000);
                         }
-                        catch { }
+                        catch { break; }
                     }
                     ExitCode = foo.ExitCode;
                     if (ExitCode != 0)
                     {
                         m_oLog.WriteLn("StandardOutput.ReadToEnd:", LogSeverity.Info);
-                        output = foo.StandardOutput.ReadToEnd();
+                        output = standardOutput.Result;
                         m_oLog.WriteLn("output: " + output, LogSeverity.Info);
                     }
                 }

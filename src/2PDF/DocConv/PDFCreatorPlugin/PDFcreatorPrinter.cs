@@ -35,8 +35,8 @@ namespace Telvovio.Support.PDFCreator
         /// </summary>
         private dynamic m_oCreator;
 
-        string m_sPdfCreatorVersion = "";
-        string m_sPdfCreatorExePath = "";
+        static string m_sPdfCreatorVersion = "";
+        static string m_sPdfCreatorExePath = "";
         bool NewPdfCreator => m_sPdfCreatorVersion.StartsWith("2") || m_sPdfCreatorVersion.StartsWith("1.9") || m_sPdfCreatorVersion.StartsWith("3") || m_sPdfCreatorVersion.StartsWith("4") || m_sPdfCreatorVersion.StartsWith("5");
 
         /// <summary>
@@ -116,6 +116,7 @@ namespace Telvovio.Support.PDFCreator
             if (regKey != null)
             {
                 string sKeyVal = (regKey.GetValue("SetNamePrinterPDFCreator", "PDFCreator") as string ?? "").Trim();
+                regKey.Close();
 
                 resultName = string.IsNullOrEmpty(sKeyVal) ? "PDFCreator" : sKeyVal;
             }
@@ -146,6 +147,7 @@ namespace Telvovio.Support.PDFCreator
             if (regKey != null) // the key exists
             {
                 string sKeyVal = (regKey.GetValue("SetPrinterPDFCreator", "true") as string ?? "").ToUpper().Trim();
+                regKey.Close();
                 if (sKeyVal == "TRUE")
                 {
                     return true;
@@ -253,7 +255,7 @@ namespace Telvovio.Support.PDFCreator
                   "|.ppt" +
                   "|.pptx" +
                   "|.msg" +
-                  "").IndexOf(extens, StringComparison.OrdinalIgnoreCase) >= 0;
+                  "").Split('|').Contains(extens, StringComparer.OrdinalIgnoreCase);
         }
 
 
@@ -543,6 +545,7 @@ namespace Telvovio.Support.PDFCreator
                         Bitmap frame = new Bitmap(fullsizeImage);
                         string sTempPath = GTempFiles.CreateTempFile(GTempFiles.GetTempDirectory(), ".bmp");
                         frame.Save(sTempPath);
+                        frame.Dispose();
 
                         wordDoc.InlineShapes.AddPicture(sTempPath, ref l_oUnknown, ref TRUE, ref l_oUnknown);
                         try
@@ -551,6 +554,7 @@ namespace Telvovio.Support.PDFCreator
                         }
                         catch { }
                     }
+                    fullsizeImage.Dispose();
                 }
                 else
                 {
@@ -607,6 +611,7 @@ namespace Telvovio.Support.PDFCreator
                     {
                         m_oLog.WriteLn("PdfCreator: documents are in queue.", LogSeverity.Both);
                         System.Threading.Thread.Sleep(500);
+                        WaitForPrinting("PDFCreator: the document did not come to the queue.");
                     }
                     while (m_oCreator.cCountOfPrintjobs != 1);        // wait will stop
 
@@ -619,6 +624,7 @@ namespace Telvovio.Support.PDFCreator
                     do
                     {
                         System.Threading.Thread.Sleep(500);
+                        WaitForPrinting("PDFCreator: the documents in the queue were not converted.");
                     }
                         while (m_oCreator.cCountOfPrintjobs != 0
                     );
