@@ -22,6 +22,7 @@ namespace Telvovio.Support.PDFCreator
             foreach (Process process in processes)
             {
                 bool processWasKilled = false;
+                int attempts = 0;
                 do
                 {
                     try
@@ -48,7 +49,7 @@ namespace Telvovio.Support.PDFCreator
                         if (!afterConversion) throw;
                     }
                 }
-                while (!processWasKilled);
+                while (!processWasKilled && ++attempts < 10);
             }
 
             return processes.Length > 0;

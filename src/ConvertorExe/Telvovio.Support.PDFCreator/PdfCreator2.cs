@@ -100,10 +100,10 @@ namespace Telvovio.Support.PDFCreator
                 try { currJob.SetProfileSetting("OutputFormat", outFormat); }
                 catch
                 {
-                    try { currJob.SetProfileSetting("OutputFormat", "PdfA"); }
+                    try { currJob.SetProfileSetting("OutputFormat", "PdfA"); outFormat = "PdfA"; }
                     catch
                     {
-                        try { currJob.SetProfileSetting("OutputFormat", "Pdf"); }
+                        try { currJob.SetProfileSetting("OutputFormat", "Pdf"); outFormat = "Pdf"; }
                         catch (Exception ex)
                         {
                             throw new Exception("Failed to set output format: " + ex.Message, ex);

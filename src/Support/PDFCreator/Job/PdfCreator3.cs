@@ -216,7 +216,8 @@ namespace Telvovio.Support.PDFCreator
             }
             finally
             {
-                m_oQueue.ReleaseCom();
+                Release();
+                m_bInitialized = false;
             }
         }
 
@@ -312,12 +313,14 @@ namespace Telvovio.Support.PDFCreator
                         try //Try PDF/A output format
                         {
                             pdfJobObj.SetProfileSetting("OutputFormat", "PdfA");
+                            outputFormat = "PdfA";
                         }
                         catch 
                         {
                             try //Try PDF output format
                             {
                                 pdfJobObj.SetProfileSetting("OutputFormat", "Pdf");
+                                outputFormat = "Pdf";
                             }
                             catch (Exception ex)
                             {
