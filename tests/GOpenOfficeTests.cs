@@ -43,10 +43,13 @@ namespace Telvovio.Support.PDFCreator.Tests
             Assert.Contains("<pdfaid:part>1</pdfaid:part>", content);
             Assert.Contains("Hello from Telvovio", GTestEnvironment.PdfToText(pdf));
 
+            // what IsSupportedType accepts converts; a fragment of a listed type is not accepted
             string htm = Path.ChangeExtension(html, ".htm");
             File.Copy(html, htm);
-            Assert.False(converter.ToPdf(htm, ref pdf, out errorText));
-            Assert.Equal("The file type .htm is not supported.", errorText);
+            Assert.True(converter.IsSupportedType(".htm"));
+            Assert.True(converter.ToPdf(htm, ref pdf, out errorText), errorText);
+            Assert.Contains("Hello from Telvovio", GTestEnvironment.PdfToText(pdf));
+            Assert.False(converter.IsSupportedType(".do"));
         }
 
         [Fact]

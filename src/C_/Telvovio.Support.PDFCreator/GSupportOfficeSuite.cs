@@ -1,6 +1,7 @@
 using Microsoft.Win32;
 using System;
 using System.IO;
+using System.Linq;
 using Telvovio.ToPDF.Support;
 
 namespace Telvovio.Support.PDFCreator
@@ -120,22 +121,22 @@ namespace Telvovio.Support.PDFCreator
             RegistryKey keyHklm = null;
             keyHklm = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(GSystemInformation.Is64bitOS ? @"SOFTWARE\Wow6432Node\OpenOffice.org\OpenOffice.org\" : @"SOFTWARE\OpenOffice.org\OpenOffice.org\");
             if (keyHklm != null)
-                version = keyHklm.GetSubKeyNames()[0];
+                version = keyHklm.GetSubKeyNames().FirstOrDefault() ?? "";
             else
             {
                 keyHklm = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(GSystemInformation.Is64bitOS ? @"SOFTWARE\Wow6432Node\OpenOffice.org\OpenOffice.org\" : @"SOFTWARE\OpenOffice.org\OpenOffice.org\");
                 if (keyHklm != null)
-                    version = keyHklm.GetSubKeyNames()[0];
+                    version = keyHklm.GetSubKeyNames().FirstOrDefault() ?? "";
                 else
                 {
                     keyHklm = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(GSystemInformation.Is64bitOS ? @"SOFTWARE\Wow6432Node\OpenOffice\OpenOffice\" : @"SOFTWARE\OpenOffice\OpenOffice\");
                     if (keyHklm != null)
-                        version = keyHklm.GetSubKeyNames()[0];
+                        version = keyHklm.GetSubKeyNames().FirstOrDefault() ?? "";
                     else
                     {
                         keyHklm = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(GSystemInformation.Is64bitOS ? @"SOFTWARE\Wow6432Node\OpenOffice\OpenOffice\" : @"SOFTWARE\OpenOffice\OpenOffice\");
                         if (keyHklm != null)
-                            version = keyHklm.GetSubKeyNames()[0];
+                            version = keyHklm.GetSubKeyNames().FirstOrDefault() ?? "";
                     }
                 }
             }

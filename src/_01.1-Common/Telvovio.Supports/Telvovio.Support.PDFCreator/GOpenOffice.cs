@@ -199,7 +199,7 @@ namespace Telvovio.Support.PDFCreator
 
         public bool IsSupportedType(string extens)
         {
-            return SUPPORTED_TYPE.m_csSUPPORTED_TYPES.IndexOf(extens, StringComparison.OrdinalIgnoreCase) >= 0;
+            return SUPPORTED_TYPE.m_csSUPPORTED_TYPES.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries).Contains(extens, StringComparer.OrdinalIgnoreCase);
         }
 
         public void ToPdf(byte[] sourcedata, string sourcefilename, out byte[] destdata)
@@ -360,6 +360,7 @@ namespace Telvovio.Support.PDFCreator
             int pagesCount = sourceTif.GetFrameCount(FrameDimension.Page);
             if (pagesCount == 1)
             {
+                sourceTif.Dispose();
                 newSourceFilePath = sourceFilePath;
                 return;
             }
@@ -381,7 +382,9 @@ namespace Telvovio.Support.PDFCreator
                 html.AppendFormat("<IMG src=\"{0}\" width=\"{1}\" height=\"{2}\"  >", Path.GetFileName(fileName),
                     page.Width > 700 ? 700 : page.Width, page.Height > 1050 ? 1050 : page.Height);
                 html.AppendLine("</P>");
+                page.Dispose();
             }
+            sourceTif.Dispose();
             html.AppendLine("</HTML>");
             var newFile = GTempFiles.CreateTempFile(GTempFiles.GetTempDirectory(), ".html");
             File.WriteAllText(newFile, html.ToString(), Encoding.Unicode);
@@ -480,9 +483,9 @@ namespace Telvovio.Support.PDFCreator
                 XComponent aDocumentComponent = initDocument(loader,
                                                         PathConverter(string.IsNullOrEmpty(tempFile) ? sourcefilename : tempFile), "_blank");
                 m_oLog.WriteLn("- file loaded.");
-                while (aDocumentComponent == null)
+                if (aDocumentComponent == null)
                 {
-                    Thread.Sleep(500);
+                    throw new Exception("The document was not loaded.");
                 }
 
                 destinationFile = GSupportCommon.CreateTempFilePath(".pdf", m_oLog);
@@ -606,6 +609,7 @@ namespace Telvovio.Support.PDFCreator
                     case ".sxw":
                     case ".sdw":
                     case ".vor":
+                    case ".out":
                     case ".ods":
                     case ".ots":
                     case ".sxc":
@@ -632,6 +636,7 @@ namespace Telvovio.Support.PDFCreator
                     case ".png":
                     case ".gif":
                     case ".html":
+                    case ".htm":
                     case ".docm":
                     case ".dotm":
                     case ".dot":
