@@ -15,12 +15,21 @@ namespace Telvovio.ToPDF.Support
     public static class GPrintCommon
     {
         private const int PRINTER_CONTROL_PURGE = 3;
+        private const int PRINTER_ACCESS_ADMINISTER = 4;
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct PRINTER_DEFAULTS
+        {
+            public IntPtr pDatatype;
+            public IntPtr pDevMode;
+            public int DesiredAccess;
+        }
 
         [DllImport("winspool.drv", CharSet = CharSet.Unicode, SetLastError = true)]
         private static extern bool SetDefaultPrinter(string name);
 
         [DllImport("winspool.drv", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern bool OpenPrinter(string name, out IntPtr printer, IntPtr defaults);
+        private static extern bool OpenPrinter(string name, out IntPtr printer, ref PRINTER_DEFAULTS defaults);
 
         [DllImport("winspool.drv", SetLastError = true)]
         private static extern bool SetPrinter(IntPtr printer, int level, IntPtr info, int command);
@@ -57,11 +66,12 @@ namespace Telvovio.ToPDF.Support
         }
 
         /// <summary>
-        /// purges the printer's jobs
+        /// purges the printer's jobs (a purge needs the printer opened to administer it)
         /// </summary>
         public static void ClearPrintQueue(string printer)
         {
-            if (!OpenPrinter(printer, out IntPtr handle, IntPtr.Zero))
+            var defaults = new PRINTER_DEFAULTS { DesiredAccess = PRINTER_ACCESS_ADMINISTER };
+            if (!OpenPrinter(printer, out IntPtr handle, ref defaults))
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }

@@ -35,6 +35,25 @@ namespace Telvovio.ToPDF.Support
         }
 
         /// <summary>
+        /// the value name of key's subkey subPath, null when either is missing
+        /// </summary>
+        private static object GetSubKeyValue(RegistryKey key, string subPath, string name)
+        {
+            using (RegistryKey subKey = key.OpenSubKey(subPath))
+            {
+                return subKey?.GetValue(name);
+            }
+        }
+
+        /// <summary>
+        /// a version key's number (0 for a name that is none), so that 11.0 comes after 9.0
+        /// </summary>
+        private static double VersionNumber(string name)
+        {
+            return double.TryParse(name, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double number) ? number : 0;
+        }
+
+        /// <summary>
         /// the newest version of the product that is registered under SOFTWARE\Microsoft\Office\version\product\InstallRoot
         /// </summary>
         public bool IsOfficeProductInstalled(OfficeProduct product, out string version)
@@ -43,8 +62,8 @@ namespace Telvovio.ToPDF.Support
             using (RegistryKey office = OpenSoftwareKey(@"Microsoft\Office"))
             {
                 version = office?.GetSubKeyNames()
-                    .Where(name => office.OpenSubKey(name + @"\" + application + @"\InstallRoot")?.GetValue("Path") != null)
-                    .OrderByDescending(name => double.TryParse(name, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double number) ? number : 0)
+                    .Where(name => GetSubKeyValue(office, name + @"\" + application + @"\InstallRoot", "Path") != null)
+                    .OrderByDescending(VersionNumber)
                     .FirstOrDefault() ?? "";
             }
             m_oLog?.WriteLn("{0} version: '{1}'", application, version);
@@ -72,9 +91,9 @@ namespace Telvovio.ToPDF.Support
             readerExePath = "";
             using (RegistryKey reader = OpenSoftwareKey(@"Adobe\Acrobat Reader"))
             {
-                foreach (string version in reader?.GetSubKeyNames().Reverse() ?? Enumerable.Empty<string>())
+                foreach (string version in reader?.GetSubKeyNames().OrderByDescending(VersionNumber) ?? Enumerable.Empty<string>())
                 {
-                    string installPath = reader.OpenSubKey(version + @"\InstallPath")?.GetValue("") as string;
+                    string installPath = GetSubKeyValue(reader, version + @"\InstallPath", "") as string;
                     if (!string.IsNullOrEmpty(installPath))
                     {
                         majorVersion = version.Split('.')[0];
