@@ -433,17 +433,15 @@ namespace Telvovio.Support.PDFCreator
                         m_oLog.WriteLn("Autosave directory not defined", LogSeverity.Info);
                         var tempDir = GTempFiles.CreateTempDirectory();
                         path = SetAutosaveDirectory(tempDir, fromLocalMachine, true, "<Title>", out autoSaveErrorText);
-                        if (!string.IsNullOrEmpty(autoSaveErrorText))
-                            throw new Exception(autoSaveErrorText);
                         m_oLog.WriteLn("Autosave directory created at: {0}", path);
                     }
                     else
                     {
                         m_oLog.WriteLn("Autosave directory defined at {0}", path);
                         path = SetAutosaveDirectory(path, fromLocalMachine, true, "<Title>", out autoSaveErrorText);
-                        if (!string.IsNullOrEmpty(autoSaveErrorText))
-                            throw new Exception(autoSaveErrorText);
                     }
+                    if (!string.IsNullOrEmpty(autoSaveErrorText))
+                        throw new Exception(autoSaveErrorText);
 
                     GZfoToPdfConverter converter = new GZfoToPdfConverter(null);
                     string args = string.Format(@"/pt ""{0}"" {1}", sourceFilename, PDFCreatorPrinterName);
