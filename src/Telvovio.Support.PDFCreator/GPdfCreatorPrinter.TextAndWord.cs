@@ -16,7 +16,6 @@ namespace Telvovio.Support.PDFCreator
         {
             m_oLog.WriteLn("--------------------------", LogSeverity.Debug);
             m_oLog.WriteLn("GPdfCreatorPrinter.txt2pdf", LogSeverity.Debug);
-            string sValue = string.Empty;
             errorText = string.Empty;
             try
             {
@@ -128,11 +127,9 @@ namespace Telvovio.Support.PDFCreator
             }
 
             ApplicationClass oWordApp = null;
-            string sValue = string.Empty;
-            object missing = false;
-            object rTrue = false;
-            object rFalse = false;
-            object missing2 = Type.Missing;
+            object confirmConversions = false;
+            object readOnly = false;
+            object missing = Type.Missing;
             errorText = string.Empty;
             try
             {
@@ -164,8 +161,8 @@ namespace Telvovio.Support.PDFCreator
                 object fileName = oInputFile.FullName;
                 #region Open
 
-                Document doc = oWordApp.Documents.Open(ref fileName, ref missing, ref rTrue, ref missing2, ref missing2, ref missing2,
-                    ref missing2, ref missing2, ref missing2, ref missing2, ref missing2, ref missing2);
+                Document doc = oWordApp.Documents.Open(ref fileName, ref confirmConversions, ref readOnly, ref missing, ref missing, ref missing,
+                    ref missing, ref missing, ref missing, ref missing, ref missing, ref missing);
 
                 #endregion
                 if (doc == null)
@@ -179,33 +176,21 @@ namespace Telvovio.Support.PDFCreator
                 m_oLog.WriteLn("Word: Caption active window: " + oWordApp.ActiveWindow.Caption.ToString(), LogSeverity.Debug);
 
                 #region PRINT
-                object rTrue2 = true;
                 object background = true;
+                object append = true;
 
 
-                object rangeVal = WdPrintOutRange.wdPrintAllDocument;             //print all document
-                object finalMissing = Type.Missing;
-                object finalMissing2 = Type.Missing;
-                object finalMissing3 = Type.Missing;
+                object range = WdPrintOutRange.wdPrintAllDocument;             //print all document
 
                 object item = WdPrintOutItem.wdPrintDocumentContent;             //print document content
-                object flg1 = 1;
-                object finalMissing6 = Type.Missing;
-                object pages = WdPrintOutPages.wdPrintAllPages;                //print all pages
-                object flg0 = false;
-                object finalMissing7 = Type.Missing;
-                object finalMissing8 = Type.Missing;
-                object finalMissing9 = Type.Missing;
-                object finalMissing10 = Type.Missing;
-                object finalMissing11 = Type.Missing;
-                object finalMissing12 = Type.Missing;
-                object finalMissing13 = Type.Missing;
-                object finalMissing14 = Type.Missing;
+                object copies = 1;
+                object pageType = WdPrintOutPages.wdPrintAllPages;                //print all pages
+                object printToFile = false;
 
-                oWordApp.PrintOut(ref rTrue2, ref background, ref rangeVal, ref finalMissing, ref finalMissing2, ref finalMissing3, ref item,
-                    ref flg1, ref finalMissing6, ref pages, ref flg0,
-                    ref finalMissing7, ref finalMissing8, ref finalMissing9, ref finalMissing10, ref finalMissing11,
-                    ref finalMissing12, ref finalMissing13, ref finalMissing14);
+                oWordApp.PrintOut(ref background, ref append, ref range, ref missing, ref missing, ref missing, ref item,
+                    ref copies, ref missing, ref pageType, ref printToFile,
+                    ref missing, ref missing, ref missing, ref missing, ref missing,
+                    ref missing, ref missing, ref missing);
 
                 m_oLog.WriteLn("Word: document was sent printOut.", LogSeverity.Debug);
 
@@ -269,7 +254,7 @@ namespace Telvovio.Support.PDFCreator
                 foreach (Document document in wordApp.Documents)
                 {
                     ((_Document)document).Close(ref FALSE, ref l_oUnknown, ref l_oUnknown);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject((object)document);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(document);
                     m_oLog.WriteLn("word document object clear", LogSeverity.Debug);
                 }
             }
@@ -292,7 +277,7 @@ namespace Telvovio.Support.PDFCreator
                 {
                     wordApp.Quit(ref FALSE, ref l_oUnknown, ref l_oUnknown);
                     m_oLog.WriteLn("Word application exited.", LogSeverity.Debug);
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject((object)wordApp);
+                    System.Runtime.InteropServices.Marshal.ReleaseComObject(wordApp);
                     wordApp = null;
                 }
                 catch (Exception e)

@@ -569,33 +569,17 @@ namespace Telvovio.Support.PDFCreator
 
                 m_oLog.WriteLn("Word: activate printer is " + wordApp.ActivePrinter, LogSeverity.Both);
 
-                object False = false;
-                object True = true;
-
                 object pRange = Word.WdPrintOutRange.wdPrintAllDocument;
-                object pRangeCopies = Missing.Value;
-                object pPageCopies = Missing.Value;
-                object pPageFrom = Missing.Value;
-                object pPageTo = Word.WdPrintOutItem.wdPrintDocumentContent;
-                object pItem = 1;
-                object pRange2 = Missing.Value;
-                object pPages = Word.WdPrintOutPages.wdPrintAllPages;
-                object pCaller = False;
-                object pPage = Missing.Value;
-                object pScan = Missing.Value;
-                object pDuplex = Missing.Value;
-                object pBarcodeInfo = Missing.Value;
-                object pSubDialogs = Missing.Value;
-                object pBarcodeColor = Missing.Value;
-                object pMargin = Missing.Value;
-                object pSpacing = Missing.Value;
+                object pItem = Word.WdPrintOutItem.wdPrintDocumentContent;
+                object pCopies = 1;
+                object pPageType = Word.WdPrintOutPages.wdPrintAllPages;
                 wordApp.PrintOut(
-                    ref True,
-                    ref True,
-                    ref pRange, ref pRangeCopies,
-                    ref pPageCopies, ref pPageFrom, ref pPageTo,
-                    ref pItem, ref pRange2, ref pPages, ref pCaller, ref pPage,
-                    ref pScan, ref pSubDialogs, ref pBarcodeInfo, ref pDuplex, ref pBarcodeColor, ref pMargin, ref pSpacing);
+                    ref TRUE,
+                    ref TRUE,
+                    ref pRange, ref l_oUnknown,
+                    ref l_oUnknown, ref l_oUnknown, ref pItem,
+                    ref pCopies, ref l_oUnknown, ref pPageType, ref FALSE, ref l_oUnknown,
+                    ref l_oUnknown, ref l_oUnknown, ref l_oUnknown, ref l_oUnknown, ref l_oUnknown, ref l_oUnknown, ref l_oUnknown);
 
                 m_oLog.WriteLn("Word document was sent to printer.", LogSeverity.Both);
 
