@@ -31,7 +31,7 @@ namespace Telvovio.Support.PDFCreator
 
             try
             {
-                ((dynamic)m_oCreator).cPrintFile(m_sInputFile);
+                m_oCreator.cPrintFile(m_sInputFile);
             }
             finally
             {
@@ -55,7 +55,7 @@ namespace Telvovio.Support.PDFCreator
                 thSpawn.Abort();
                 m_oLog.WriteLn("Thread join", LogSeverity.Info);
                 thSpawn.Join(2000);
-                if (NewPdfCreator && pdfCreator2 != null ? !pdfCreator2.HasJobInQueue(true) : ((dynamic)m_oCreator).cCountOfPrintjobs != 1)
+                if (NewPdfCreator && pdfCreator2 != null ? !pdfCreator2.HasJobInQueue(true) : m_oCreator.cCountOfPrintjobs != 1)
                     throw new Exception("Failed to send to printer");
             }
             m_oLog.WriteLn("Thread end", LogSeverity.Info);
@@ -106,27 +106,27 @@ namespace Telvovio.Support.PDFCreator
             RegistryKey LMregistry = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, GSystemInformation.Is64bitOS ? RegistryView.Registry64 : RegistryView.Registry32);
             SetAutosaveDirectory(LMregistry, localMachineEnable ? dirPath : "", localMachineEnable, saveFilename, out error);
 
-            RegistryKey Registry = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.Users, GSystemInformation.Is64bitOS ? RegistryView.Registry64 : RegistryView.Registry32);
+            RegistryKey registry = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.Users, GSystemInformation.Is64bitOS ? RegistryView.Registry64 : RegistryView.Registry32);
             m_oLog.WriteLn("current user SID: " + GPdfCreatorPrinter.SID.Value, LogSeverity.Info);
-            Registry = Registry.OpenSubKey(GPdfCreatorPrinter.SID.Value);
-            SetAutosaveDirectory(Registry, dirPath, autosaveEnabled, saveFilename, out error);
+            registry = registry.OpenSubKey(GPdfCreatorPrinter.SID.Value);
+            SetAutosaveDirectory(registry, dirPath, autosaveEnabled, saveFilename, out error);
 
-            Registry = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, GSystemInformation.Is64bitOS ? RegistryView.Registry64 : RegistryView.Registry32);
-            return SetAutosaveDirectory(Registry, dirPath, autosaveEnabled, saveFilename, out error);            
+            registry = RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, GSystemInformation.Is64bitOS ? RegistryView.Registry64 : RegistryView.Registry32);
+            return SetAutosaveDirectory(registry, dirPath, autosaveEnabled, saveFilename, out error);            
         }
 
-        private string SetAutosaveDirectory(RegistryKey registryBranych, string dirPath, bool autosaveEnabled, string saveFilename, out string error)
+        private string SetAutosaveDirectory(RegistryKey registryBranch, string dirPath, bool autosaveEnabled, string saveFilename, out string error)
         {
             error = "";
             try
             {
                 string autoSaveKeyPathString = NewPdfCreator ? @"Software\pdfforge\PDFCreator\Settings\ConversionProfiles\0\AutoSave" : @"Software\PDFCreator\Program\";
-                SetRegistryValue(registryBranych, autoSaveKeyPathString, "UseAutosave", autosaveEnabled ? 1 : 0);
-                SetRegistryValue(registryBranych, autoSaveKeyPathString, "UseAutosaveDirectory", autosaveEnabled ? 1 : 0);
-                SetRegistryValue(registryBranych, autoSaveKeyPathString, "AutosaveFilename", saveFilename);
-                SetRegistryValue(registryBranych, autoSaveKeyPathString, NewPdfCreator ? "TargetDirectory" : "AutosaveDirectory", dirPath);
+                SetRegistryValue(registryBranch, autoSaveKeyPathString, "UseAutosave", autosaveEnabled ? 1 : 0);
+                SetRegistryValue(registryBranch, autoSaveKeyPathString, "UseAutosaveDirectory", autosaveEnabled ? 1 : 0);
+                SetRegistryValue(registryBranch, autoSaveKeyPathString, "AutosaveFilename", saveFilename);
+                SetRegistryValue(registryBranch, autoSaveKeyPathString, NewPdfCreator ? "TargetDirectory" : "AutosaveDirectory", dirPath);
 
-                RegistryKey autoSaveKey = registryBranych.OpenSubKey(autoSaveKeyPathString);
+                RegistryKey autoSaveKey = registryBranch.OpenSubKey(autoSaveKeyPathString);
                 if (autoSaveKey != null)
                 {
                     object result = autoSaveKey.GetValue(NewPdfCreator ? "TargetDirectory" : "AutosaveDirectory");
@@ -228,10 +228,10 @@ namespace Telvovio.Support.PDFCreator
                         }
                     }
 
-                    object result1 = autoSaveKey.GetValue("AutosaveFilename");
-                    if (result1 != null)
+                    object autosaveFilename = autoSaveKey.GetValue("AutosaveFilename");
+                    if (autosaveFilename != null)
                     {
-                        saveFilename = result1.ToString();
+                        saveFilename = autosaveFilename.ToString();
                     }
 
                     autosaveEnabled = true;
@@ -308,10 +308,10 @@ namespace Telvovio.Support.PDFCreator
                         }
                     }
 
-                    object result1 = autoSaveKey.GetValue("AutosaveFilename");
-                    if (result1 != null)
+                    object autosaveFilename = autoSaveKey.GetValue("AutosaveFilename");
+                    if (autosaveFilename != null)
                     {
-                        saveFilename = result1.ToString();
+                        saveFilename = autosaveFilename.ToString();
                     }
 
                     autosaveEnabled = true;
@@ -456,9 +456,9 @@ namespace Telvovio.Support.PDFCreator
                     {
                         m_oTimerZfoClick.Change(500, 50);
                     }
-                    int hChildProcess = 0;
-                    PROCESS_INFORMATION ProcessInfo = new PROCESS_INFORMATION();
-                    if (new GProcessImpersonation(m_oLog).Launch(string.Format(@"""{0}"" {1}", formFiller, args), true, ref hChildProcess, ref ProcessInfo))
+                    int win32ErrorCode = 0;
+                    PROCESS_INFORMATION processInfo = new PROCESS_INFORMATION();
+                    if (new GProcessImpersonation(m_oLog).Launch(string.Format(@"""{0}"" {1}", formFiller, args), true, ref win32ErrorCode, ref processInfo))
                     {
                         m_oLog.WriteLn("printed impersonated: " + formFiller, LogSeverity.Info);
                     }
@@ -471,8 +471,7 @@ namespace Telvovio.Support.PDFCreator
                     m_oTimerZfoClick.Change(-1, -1);
 
                     string pdfCreatorPdfFilename = Path.Combine(path, Path.GetFileNameWithoutExtension(sourceFilename) + ".pdf");
-                    int timeoutSec = Timeout;
-                    int remainingSeconds = timeoutSec - (int)(DateTime.Now.Subtract(dtStart)).TotalSeconds;
+                    int remainingSeconds = Timeout - (int)(DateTime.Now.Subtract(dtStart)).TotalSeconds;
                     if (!GSupportCommon.CheckPdfCreated(pdfCreatorPdfFilename, Math.Max(remainingSeconds > 8 ? 8 : remainingSeconds, 0), DateTime.Now, m_oLog))
                     {
                         errorText = "PDF not created";
@@ -516,32 +515,32 @@ namespace Telvovio.Support.PDFCreator
                 output = "";
                 m_oLog.WriteLn("Running process with parameters: " + cmd + " " + cmdParams, LogSeverity.Info);
                 int ExitCode = 0;
-                using (System.Diagnostics.Process foo = new System.Diagnostics.Process())
+                using (System.Diagnostics.Process process = new System.Diagnostics.Process())
                 {
-                    foo.StartInfo.FileName = cmd;
-                    foo.StartInfo.Arguments = cmdParams;
-                    foo.StartInfo.UseShellExecute = false;
-                    foo.StartInfo.RedirectStandardOutput = true;
-                    foo.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                    foo.StartInfo.CreateNoWindow = true;
-                    foo.Start();
-                    var standardOutput = foo.StandardOutput.ReadToEndAsync();
+                    process.StartInfo.FileName = cmd;
+                    process.StartInfo.Arguments = cmdParams;
+                    process.StartInfo.UseShellExecute = false;
+                    process.StartInfo.RedirectStandardOutput = true;
+                    process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    process.StartInfo.CreateNoWindow = true;
+                    process.Start();
+                    var standardOutput = process.StandardOutput.ReadToEndAsync();
 
-                    foo.EnableRaisingEvents = true;
-                    foo.ErrorDataReceived += process_ErrorDataReceived;
-                    foo.Exited += process_Exited;
-                    foo.WaitForExit(timeoutSec * 1000);
-                    while (!foo.HasExited)
+                    process.EnableRaisingEvents = true;
+                    process.ErrorDataReceived += process_ErrorDataReceived;
+                    process.Exited += process_Exited;
+                    process.WaitForExit(timeoutSec * 1000);
+                    while (!process.HasExited)
                     {
                         try
                         {
                             m_oLog.WriteLn("process.Kill:", LogSeverity.Info);
-                            foo.Kill();
-                            foo.WaitForExit(1000);
+                            process.Kill();
+                            process.WaitForExit(1000);
                         }
                         catch { break; }
                     }
-                    ExitCode = foo.ExitCode;
+                    ExitCode = process.ExitCode;
                     if (ExitCode != 0)
                     {
                         m_oLog.WriteLn("StandardOutput.ReadToEnd:", LogSeverity.Info);

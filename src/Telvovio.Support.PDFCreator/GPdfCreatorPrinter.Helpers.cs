@@ -91,11 +91,11 @@ namespace Telvovio.Support.PDFCreator
                     else
                         m_oLog.WriteLn("PdfCreator default printer was already set.");
 
-                    var b = false;
+                    var closed = false;
                     if (true == m_oCreator.cProgramIsRunning)
                     {
-                        b = (bool)m_oCreator.cClose();
-                        m_oLog.WriteLn("PDFCreator was {0}closed", b ? "" : "NOT");
+                        closed = (bool)m_oCreator.cClose();
+                        m_oLog.WriteLn("PDFCreator was {0}closed", closed ? "" : "NOT");
                     }
                 }
                 m_oLog.WriteLn("Waiting 200 ms");

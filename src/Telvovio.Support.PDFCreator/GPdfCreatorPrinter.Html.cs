@@ -47,7 +47,7 @@ namespace Telvovio.Support.PDFCreator
 
             if (buttonHandle != IntPtr.Zero)
             {
-                Win32.SendMessage((int)buttonHandle, 0x00f5, 0x00, (int)IntPtr.Zero);
+                Win32.SendMessage((int)buttonHandle, Win32.BM_CLICK, 0x00, (int)IntPtr.Zero);
                 Thread.Sleep(200);
                 m_bPrintPushed = true;
             }
@@ -86,7 +86,7 @@ namespace Telvovio.Support.PDFCreator
                 return false;
             }
 
-            int result = Win32.SendMessage((int)buttonHandle, 0x00f5, 0x00, (int)IntPtr.Zero);
+            int result = Win32.SendMessage((int)buttonHandle, Win32.BM_CLICK, 0x00, (int)IntPtr.Zero);
             Thread.Sleep(200);            
 
             return result == 0;
@@ -109,7 +109,7 @@ namespace Telvovio.Support.PDFCreator
 
             if (buttonHandle != IntPtr.Zero)
             {
-                Win32.SendMessage( ( int )buttonHandle, 0x00f5, 0x00, ( int )IntPtr.Zero );
+                Win32.SendMessage( ( int )buttonHandle, Win32.BM_CLICK, 0x00, ( int )IntPtr.Zero );
                 Thread.Sleep(200);
                 m_bPrintPushed = true;
             }
@@ -215,23 +215,23 @@ namespace Telvovio.Support.PDFCreator
             try
             {
                 m_oLog.WriteLn("InitializeBrowser");
-                Thread newMobileBrowser = new Thread(new ThreadStart(InitializeBrowser));
+                Thread browserThread = new Thread(new ThreadStart(InitializeBrowser));
                 m_oLog.WriteLn("SetApartmentState");
-                newMobileBrowser.SetApartmentState(ApartmentState.STA);
+                browserThread.SetApartmentState(ApartmentState.STA);
                 m_oLog.WriteLn("Start");
-                newMobileBrowser.Start();
+                browserThread.Start();
                 m_oLog.WriteLn("Join");
-                newMobileBrowser.Join();
+                browserThread.Join();
                 m_oLog.WriteLn("Joined");
 
                 m_oLog.WriteLn("InitializeForm");
-                Thread newMobileForm = new Thread(new ThreadStart(InitializeForm));
+                Thread formThread = new Thread(new ThreadStart(InitializeForm));
                 m_oLog.WriteLn("SetApartmentState");
-                newMobileForm.SetApartmentState(ApartmentState.STA);
+                formThread.SetApartmentState(ApartmentState.STA);
                 m_oLog.WriteLn("Start");
-                newMobileForm.Start();
+                formThread.Start();
                 m_oLog.WriteLn("Join");
-                newMobileForm.Join();
+                formThread.Join();
                 m_oLog.WriteLn("Joined");
 
                 m_oLog.WriteLn("Url");
@@ -286,13 +286,13 @@ namespace Telvovio.Support.PDFCreator
                         return false;
                     }
 
-                    ((dynamic)m_oCreator).cDefaultPrinter = PDFCreatorPrinterName;
+                    m_oCreator.cDefaultPrinter = PDFCreatorPrinterName;
                     m_oLog.WriteLn("PDFCreator active printer is: " + PDFCreatorPrinterName);
 
                     SendHtmlToPrinter(sourceFilePath, ref destFile, out errorText);
 
                     m_oLog.WriteLn("Waiting for print job");
-                    while (((dynamic)m_oCreator).cCountOfPrintjobs != 1)
+                    while (m_oCreator.cCountOfPrintjobs != 1)
                     {
                         WaitForPrinting("PDFCreator: the document did not come to the queue.");
                     }
@@ -300,11 +300,11 @@ namespace Telvovio.Support.PDFCreator
                     m_oLog.WriteLn("PdfCreator: documents are in queue.");
 
                     // starting printer
-                    ((dynamic)m_oCreator).cPrinterStop = false;
+                    m_oCreator.cPrinterStop = false;
                     m_oLog.WriteLn("PDFCreator printer was started.");
 
                     // check queue of documents to convert
-                    while (((dynamic)m_oCreator).cCountOfPrintjobs != 0)
+                    while (m_oCreator.cCountOfPrintjobs != 0)
                     {
                         WaitForPrinting("PDFCreator: the documents in the queue were not converted.");
                     }

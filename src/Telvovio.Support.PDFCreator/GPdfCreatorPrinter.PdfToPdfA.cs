@@ -104,14 +104,14 @@ namespace Telvovio.Support.PDFCreator
             try
             {
                 errorText = "";
-                string tempFile = "";
+                string convertEngine = "";
                 //read convert engine from additional parameters
-                if (m_AdditionalParams.TryGetValue(GConParams.ParametersEnum.ConvertEngine, out tempFile))
+                if (m_AdditionalParams.TryGetValue(GConParams.ParametersEnum.ConvertEngine, out convertEngine))
                 {
-                    if (tempFile == GConvertor.ConverEngineTypeEnum.PdfCreatorByFoxit.ToString())
+                    if (convertEngine == GConvertor.ConverEngineTypeEnum.PdfCreatorByFoxit.ToString())
                         return ConvertByFoxit(sourceFilename, ref destFile, out errorText);
 
-                    if (tempFile == GConvertor.ConverEngineTypeEnum.PdfCreator.ToString())
+                    if (convertEngine == GConvertor.ConverEngineTypeEnum.PdfCreator.ToString())
                         return ConvertByAdobeReader(sourceFilename, ref destFile, out errorText);
                 }
                 
@@ -161,7 +161,7 @@ namespace Telvovio.Support.PDFCreator
 
         private bool pdf2pdfA(string sourceFilename, PdfReaderType reader, string readerPath, ref string destFile, out string errorText)
         {
-            int res = 0, resFoxit = 0;
+            int res = 0, resReader = 0;
             this.CheckOperationStartTime();
             errorText = string.Empty;
             PROCESS_INFORMATION clsProcessInfo = new PROCESS_INFORMATION();
@@ -174,8 +174,7 @@ namespace Telvovio.Support.PDFCreator
                     readerParams = string.Format(@" /n /t ""{0}""", sourceFilename);
 
                 FileInfo fiSourceFile = new FileInfo(sourceFilename);
-                string fullFfname = "";
-                var destSourceFolder = GetAutosaveDirectory(out fullFfname, out var creatproOutputKeyExist, out var autosaveOption, out var creatproNameSavedKeyExist);
+                var destSourceFolder = GetAutosaveDirectory(out _, out _, out _, out _);
                 if (string.IsNullOrEmpty(destSourceFolder))
                 {
                     if (!NewPdfCreator && !RunAndSettingsPDFCreator(fiSourceFile, destFile, true, ref errorText))
@@ -194,7 +193,7 @@ namespace Telvovio.Support.PDFCreator
                             return false;
                         }
 
-                        ((dynamic)m_oCreator).cPrinterStop = false;
+                        m_oCreator.cPrinterStop = false;
                     }
                 }
                 if (!TrySetPdfCreatorAsDefault(out errorText)) return false;
@@ -202,7 +201,7 @@ namespace Telvovio.Support.PDFCreator
                 {
                     try
                     {
-                        if (!new GProcessImpersonation(m_oLog).Launch(string.Format("\"{0}\" {1}", readerPath, readerParams), false, ref resFoxit, ref clsProcessInfo))
+                        if (!new GProcessImpersonation(m_oLog).Launch(string.Format("\"{0}\" {1}", readerPath, readerParams), false, ref resReader, ref clsProcessInfo))
                         {
                             if (StartPdfReaderPrintProcess(readerPath, readerParams, RemainingTimeout) == 0)
                             {
@@ -251,29 +250,29 @@ namespace Telvovio.Support.PDFCreator
                     if (NewPdfCreator)
                     {
                         destFile = Path.GetDirectoryName(sourceFilename) + "\\" + Path.GetFileNameWithoutExtension(destFile) + ".pdf";
-                        using (var PdfCrProcess = new PdfCreator3(m_oLog))
-                            PdfCrProcess.PrintToPdf(fiSourceFile, ref destFile, RemainingTimeout, out errorText);
+                        using (var pdfCreator = new PdfCreator3(m_oLog))
+                            pdfCreator.PrintToPdf(fiSourceFile, ref destFile, RemainingTimeout, out errorText);
                     }
                     else
                     {
-                        double num = RemainingTimeout > 20000.0 ? RemainingTimeout : 20000;
+                        double timeoutMs = RemainingTimeout > 20000.0 ? RemainingTimeout : 20000;
                         //wait until the document is in the PdfCreator queue
-                        while (((dynamic)m_oCreator).cCountOfPrintjobs != 1)
+                        while (m_oCreator.cCountOfPrintjobs != 1)
                         {
                             TimeSpan timeFromOperationStartTime = DateTime.Now.Subtract(this.m_OperationStartTime.Value);
-                            if (timeFromOperationStartTime.TotalMilliseconds > num)
+                            if (timeFromOperationStartTime.TotalMilliseconds > timeoutMs)
                             {
                                 throw new Exception(string.Format("{0} did not send document to printer.", reader.ToString()));
                             }
                         }
                         m_oLog.WriteLn("PdfCreator: documents are in queue.");
-                        ((dynamic)m_oCreator).cPrinterStop = false;
+                        m_oCreator.cPrinterStop = false;
                         m_oLog.WriteLn("PDFCreator printer was started.");
                         do
                         {
                             WaitForPrinting("PDFCreator: the documents in the queue were not converted.");
                         }
-                        while (((dynamic)m_oCreator).cCountOfPrintjobs != 0);
+                        while (m_oCreator.cCountOfPrintjobs != 0);
                         m_oLog.WriteLn("PdfCreator: all files were converted.");
                         destFile = Path.GetDirectoryName(sourceFilename) + "\\" + Path.GetFileNameWithoutExtension(destFile) + ".pdf";
                         m_oLog.WriteLn(String.Format("converted file: {0} ", destFile));

@@ -130,7 +130,7 @@ namespace Telvovio.Support.PDFCreator
                     tmpOptions.UseAutosave = 1;
                     tmpOptions.UseAutosaveDirectory = 1;
                     tmpOptions.AutosaveDirectory = InputFile.DirectoryName;
-                    tmpOptions.AutosaveFormat = 9;
+                    tmpOptions.AutosaveFormat = m_cnTypeFilePDF_A;
                     tmpOptions.AutosaveFilename = System.IO.Path.GetFileNameWithoutExtension(destfile).Trim();
                 }
 
