@@ -21,7 +21,7 @@ namespace Telvovio.Support.PDFCreator.Example
             }
             Trace.Listeners.Add(new ConsoleTraceListener());
 
-            IGExternalConverter converter = args[0] == "OpenOffice" ? new GOpenOffice() : (IGExternalConverter)new GPdfCreatorPrinter();
+            IGExternalConverter converter = args[0] == "OpenOffice" ? new GOpenOffice() : new GPdfCreatorPrinter();
             bool initialised = converter.Initialise(out string errorText, new GDocConvLog());
             Console.WriteLine("Initialise: {0} {1}", initialised, errorText);
             if (!initialised)

@@ -60,7 +60,7 @@ namespace Telvovio.Support.PDFCreator
         {
             m_oLog = debug;
             m_oLog.Prefix = m_csOpenOffice;
-            bool ferror = true;
+            bool supported = true;
             ErrText = string.Empty;
 
             if (!StaticInitializationHandled)
@@ -85,21 +85,21 @@ namespace Telvovio.Support.PDFCreator
                     {
                         ErrText = GResources.GetResourceText(29550002, version, GSupportOpenOffice.GetSupportedVersion());
                         m_oLog.WriteLn(ErrText, true);
-                        ferror = false;
+                        supported = false;
                     }
                     else
                     {
-                        ferror = ferror && true;
+                        supported = supported && true;
                     }
                 }
                 else
                 {
                     ErrText = GResources.GetResourceText(29550001);
                     m_oLog.WriteLn(ErrText);
-                    ferror = false;
+                    supported = false;
                 }
 
-                if (!ferror)
+                if (!supported)
                 {
                     m_oLog.WriteLn("checking LibreOffice");
                     version = "";
@@ -108,25 +108,25 @@ namespace Telvovio.Support.PDFCreator
                         m_oLog.WriteLn("LibreOffice version: " + version);
                         if (GSupportOpenOffice.IsSupportedVerLibre(version))
                         {
-                            ferror = true;
+                            supported = true;
                         }
                         else
                         {
                             ErrText = GResources.GetResourceText(29550021, version) + " - " + GSupportOpenOffice.GetSupportedVersion();
                             m_oLog.WriteLn(ErrText, true);
-                            ferror = false;
+                            supported = false;
                         }
                     }
                     else
                     {
                         ErrText = GResources.GetResourceText(29550022);
                         m_oLog.WriteLn(ErrText, true);
-                        ferror = false;
+                        supported = false;
                     }
                 }
 
 
-                return ferror;
+                return supported;
             }
             catch (Exception e)
             {
@@ -163,7 +163,6 @@ namespace Telvovio.Support.PDFCreator
 
 
                 string l_Name = new AssemblyName(args.Name).Name;
-                var ereferencedAssemblies = Assembly.GetExecutingAssembly().GetReferencedAssemblies();
 
 
                 FileInfo ffile = ffiles.FirstOrDefault(fi => Path.GetFileNameWithoutExtension(fi.Name) == l_Name);
@@ -173,7 +172,7 @@ namespace Telvovio.Support.PDFCreator
                     Assembly fass = null;
                     try
                     {
-                        var tet = GIOSupport.FileToBytes(ffile.FullName);
+                        GIOSupport.FileToBytes(ffile.FullName);
 
                         fass = Assembly.LoadFile(ffile.FullName);
                     }

@@ -46,7 +46,6 @@ namespace Telvovio.Support.PDFCreator
 
         private static void SetLibreEnviromentVariables(string programDir)
         {
-            string unoPathValue = Environment.GetEnvironmentVariable("UNO_PATH", EnvironmentVariableTarget.Process);
             Environment.SetEnvironmentVariable("UNO_PATH", programDir, EnvironmentVariableTarget.Process);
             string pathValue = Environment.GetEnvironmentVariable("PATH", EnvironmentVariableTarget.Process);
             if (!pathValue.Contains(";" + programDir))

@@ -122,11 +122,11 @@ namespace Telvovio.Support.PDFCreator
                 if (!File.Exists(destFile))
                 {
                     // Possibly rename:
-                    string newName2 = Path.Combine(Path.GetDirectoryName(destFile), Path.GetFileNameWithoutExtension(destFile) + "." + outFormat);
-                    if (File.Exists(newName2))
+                    string tempFile = Path.Combine(Path.GetDirectoryName(destFile), Path.GetFileNameWithoutExtension(destFile) + "." + outFormat);
+                    if (File.Exists(tempFile))
                     {
-                        File.Copy(newName2, destFile);
-                        File.Delete(newName2);
+                        File.Copy(tempFile, destFile);
+                        File.Delete(tempFile);
                     }
                     else
                     {

@@ -164,9 +164,7 @@ namespace Telvovio.Support.PDFCreator
             try
             {
                 m_Log.WriteLn("Checking queue", LogSeverity.Debug);
-                var qc = m_oQueue.Count;
-
-                if (qc > 0 && m_oQueue.NextJob != null)
+                if (m_oQueue.Count > 0 && m_oQueue.NextJob != null)
                     return true;
                 else
                     m_Log.WriteLn("no jobs in queue", LogSeverity.Debug);

@@ -73,9 +73,9 @@ namespace Telvovio.Support.PDFCreator
             ts.EndCount = 7; //7
             ts.stoptimeprocess = 0;
 
-            Timer tOT = m_oTimer = new Timer(new TimerCallback(TimerForPDFCreator.DoWork), ts, 0, 1000);
+            m_oTimer = new Timer(new TimerCallback(TimerForPDFCreator.DoWork), ts, 0, 1000);
 
-            ts.Timer = tOT;
+            ts.Timer = m_oTimer;
             ts.testProcessPDFCreator = false;
             ts.testIsClosePDFCreator = true;
 
